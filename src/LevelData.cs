@@ -48,6 +48,6 @@ public class LevelData {
 
 	public static int LevelCount() {
 		// Levels are defined in LevelDataForCurrentLevel()
-		return 6;
+		return 7;
 	}
 }
