@@ -657,7 +657,7 @@ public class LevelModel : MonoBehaviour
 				Transform levelTransform = playerOnTop ? bottomLevel.transform : topLevel.transform;
 				newTileObject.transform.rotation = levelTransform.rotation;
 				newTileObject.transform.parent = levelTransform;
-				newTileObject.transform.localPosition = TileObjectPosFromPosXY(posX, posY, !playerOnTop);;
+				newTileObject.transform.localPosition = TileObjectPosFromPosXY(posX, posY, !playerOnTop);
 			}
 		}
 		else if(topRemovedTile != null)

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Snaps attached object to snap Cycles - by default keeps it's local position snapped
+/// Snaps attached object to a snap grid - by default keeps it's local position snapped
 /// </summary>
 [ExecuteInEditMode]
 public class Snap : MonoBehaviour
